@@ -13,7 +13,7 @@ namespace thaums.Entities
         public IEnumerable<DisplayCommand> GetDisplayList()
         {
             // Tints the background to 80% brightness so the foreground stands out.
-            yield return DisplayCommand.Sprite(Textures.Background, shader: ShaderEffect.OpaqueTint(new Color(0.8f, 0.8f, 0.8f)));
+            yield return DisplayCommand.Sprite(Textures.Background, effect: ShaderEffect.OpaqueTint(new Color(0.8f, 0.8f, 0.8f)));
         }
     }
 }

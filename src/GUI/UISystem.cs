@@ -501,7 +501,7 @@ namespace thaums.GUI
                             // Display commands are copied before editing so the character's own
                             // list is not changed by roster offsets and tint.
                             var copy = d;
-                            if (copy.Type == DisplayCommand.CommandType.Sprite)
+                            if (copy.Type == CommandType.DrawImage)
                             {
                                 copy.ShaderEffect = new ShaderEffect(Color.White.PackedValue);
                                 // Centres the sprite horizontally in the panel and places it under

@@ -139,13 +139,11 @@ namespace thaums.Render
 
                     batch.Draw(
                         texture,
-                        null,
                         destination,
                         null,
-                        origin,
-                        orientation,
-                        command.Scale,
                         command.ShaderEffect,
+                        orientation,
+                        origin,
                         command.Flip,
                         0);
 
