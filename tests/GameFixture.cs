@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace thaums.Tests
+{
+    /// <summary>
+    /// The real Game, made once and run on one thread of its own (its GL context belongs to that
+    /// thread). Tests hand their bodies to Do and step the game with their own frame times.
+    /// </summary>
+    public sealed class GameFixture : IDisposable
+    {
+        readonly BlockingCollection<System.Action> work = new BlockingCollection<System.Action>();
+        TestGame game;
+
+        public GameFixture()
+        {
+            new Thread(() => { foreach (var job in work.GetConsumingEnumerable()) job(); }) { IsBackground = true }.Start();
+            Do(g => { });
+        }
+
+        internal void Do(Action<TestGame> body)
+        {
+            ExceptionDispatchInfo error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                work.Add(() =>
+                {
+                    try
+                    {
+                        if (game == null)
+                        {
+                            game = new TestGame();
+                            game.RunOneFrame();
+                        }
+                        body(game);
+                    }
+                    catch (Exception e)
+                    {
+                        error = ExceptionDispatchInfo.Capture(e);
+                    }
+                    finally
+                    {
+                        TestGame.ReleaseAll();
+                        done.Set();
+                    }
+                });
+                done.Wait();
+            }
+            error?.Throw();
+        }
+
+        public void Dispose()
+        {
+            work.CompleteAdding();
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture> { }
+
+    /// <summary>
+    /// Steps the real Game with chosen frame times, and holds keys down on MonoGame's own keyboard
+    /// state (the list its SDL platform fills from key events).
+    /// </summary>
+    class TestGame : Game
+    {
+        static readonly List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        TimeSpan total;
+
+        public GameState State => Field<GameState>("state");
+        public List<IEntity> AllEntities => Field<List<IEntity>>("entities");
+
+        public T Field<T>(string name) => (T)typeof(Game).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
+
+        public void Step(int frames = 1, double seconds = 1 / 60d)
+        {
+            for (var i = 0; i < frames; i++)
+            {
+                total += TimeSpan.FromSeconds(seconds);
+                var time = new GameTime(total, TimeSpan.FromSeconds(seconds));
+                Update(time);
+                Draw(time);
+            }
+        }
+
+        public void Hold(Keys key) => keys.Add(key);
+        public void Release(Keys key) => keys.Remove(key);
+        public static void ReleaseAll() => keys.Clear();
+
+        public void Press(Keys key)
+        {
+            Hold(key);
+            Step();
+            Release(key);
+            Step();
+        }
+
+        /// <summary>Starts a mode the way the program does: set it, then let Update begin it.</summary>
+        public void Begin(GameMode mode)
+        {
+            State.MenuStack.Clear();
+            State.Mode = mode;
+            Step();
+        }
+    }
+}
