@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using thaums.Action;
+using thaums.GUI;
+using thaums.Render;
 using Xunit;
 
 namespace thaums.Tests
@@ -77,7 +81,25 @@ namespace thaums.Tests
         public GameState State => Field<GameState>("state");
         public List<IEntity> AllEntities => Field<List<IEntity>>("entities");
 
-        public T Field<T>(string name) => (T)typeof(Game).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
+        public T Field<T>(string name) => Get<T>(this, name, typeof(Game));
+
+        public static T Get<T>(object owner, string name, Type type = null) => (T)(type ?? owner.GetType()).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+        public T SystemOf<T>() => Field<List<ISystem>>("systems").OfType<T>().Single();
+
+        /// <summary>The UI display list that UISystem built this frame.</summary>
+        public List<DisplayCommand> UI => Get<List<DisplayCommand>>(SystemOf<UISystem>(), "displayList");
+
+        public IEnumerable<string> UIText => UI.Where(c => c.Type == CommandType.DrawText).Select(c => c.CommandParam2);
+
+        public IActive Active => State.RunCharacters.Single(c => c.IsActive);
+
+        public void StepUntil(Func<bool> done, int frames = 2000)
+        {
+            for (var i = 0; i < frames && !done(); i++)
+                Step();
+            Assert.True(done());
+        }
 
         public void Step(int frames = 1, double seconds = 1 / 60d)
         {

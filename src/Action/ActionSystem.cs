@@ -96,7 +96,10 @@ namespace thaums.Action
                 // currentTurn was wrapped to the list size just above, so this index is in range
                 // while the list is non-empty.
                 IActive active = Entities[currentTurn];
-                active.IsActive = true;
+                // A removal before the current index moves the turn on; only the one who has it is
+                // active.
+                foreach (IActive other in Entities)
+                    other.IsActive = other == active;
 
                 // Human turns pause while a menu is open; AI turns only run when the team has no
                 // controller.
@@ -189,8 +192,7 @@ namespace thaums.Action
             {
                 aiCast = TimeSpan.FromSeconds(RNG.NextDouble() * 2.5 + 0.5);
 
-                // NextInt(1) is assumed to return only 0, so the AI always picks the first branch.
-                int action = RNG.NextInt(1);
+                int action = RNG.NextInt(2);
                 if (action == 0)
                     CastFireball(active);
                 else if (action == 1)
