@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using thaums.Action;
 using thaums.GUI;
@@ -122,6 +123,29 @@ namespace thaums.Tests
             Step();
             Release(key);
             Step();
+        }
+
+        /// <summary>The start screen, with the highlight on the given item of its menu.</summary>
+        public void StartScreen(int item = 0)
+        {
+            Mouse.SetPosition(0, 0);
+            Begin(GameMode.BeginStartScreen);
+            Step();
+            for (var i = 0; i < 2; i++)
+                Press(Keys.Up);
+            for (var i = 0; i < item; i++)
+                Press(Keys.Down);
+        }
+
+        /// <summary>Host Game from the start menu, then on to the first turn of team one.</summary>
+        public void HostGame()
+        {
+            StartScreen();
+            Press(Keys.Enter);
+            StepUntil(() => Active.Team.Controller.HasValue && !State.BetweenTurns);
+            // Steps run faster than real time: let the AI's spell sounds end, as they would have.
+            while (thaums.Content.Sounds.Fireball.State != SoundState.Stopped || thaums.Content.Sounds.LightningBolt.State != SoundState.Stopped)
+                Thread.Sleep(50);
         }
 
         /// <summary>Starts a mode the way the program does: set it, then let Update begin it.</summary>

@@ -26,24 +26,12 @@ namespace thaums.Tests
             game.UI.Single(c => c.Type == CommandType.DrawText && c.CommandParam1 == Content.Fonts.Choco72
                 && ((Color)c.ShaderEffect) == Color.DeepSkyBlue).CommandParam2;
 
-        /// <summary>The start screen, with the highlight on the given item of its menu.</summary>
-        static void StartScreen(TestGame game, int item = 0)
-        {
-            Mouse.SetPosition(0, 0);
-            game.Begin(GameMode.BeginStartScreen);
-            game.Step();
-            for (var i = 0; i < 2; i++)
-                game.Press(Keys.Up);
-            for (var i = 0; i < item; i++)
-                game.Press(Keys.Down);
-        }
-
         [Fact]
         public void StartScreenShowsTitleAndMenuOverALiveAIMatch()
         {
             fixture.Do(game =>
             {
-                StartScreen(game);
+                game.StartScreen();
 
                 var display = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
                 Assert.True(game.Field<GraphicsDeviceManager>("gdm").IsFullScreen);
@@ -77,7 +65,7 @@ namespace thaums.Tests
         {
             fixture.Do(game =>
             {
-                StartScreen(game);
+                game.StartScreen();
                 Assert.Equal("Host Game", Highlighted(game));
                 game.Press(Keys.Down);
                 Assert.Equal("Join Game", Highlighted(game));
@@ -110,7 +98,7 @@ namespace thaums.Tests
         {
             fixture.Do(game =>
             {
-                StartScreen(game, 1);
+                game.StartScreen(1);
                 game.Press(Keys.Enter);
                 game.Step();
                 Assert.Equal("127.0.0.1", game.State.JoinHost);
@@ -140,9 +128,7 @@ namespace thaums.Tests
         {
             fixture.Do(game =>
             {
-                StartScreen(game);
-                game.Press(Keys.Enter);
-                game.StepUntil(() => game.Active.Team.Controller.HasValue && !game.State.BetweenTurns);
+                game.HostGame();
 
                 game.Press(Keys.Escape);
                 Assert.Equal(Menus.InGameMenu, game.State.MenuStack.Peek());
@@ -174,13 +160,15 @@ namespace thaums.Tests
             try
             {
                 Xdotool($"search --sync --pid {program.Id} windowfocus --sync");
-                // A button event makes SDL read the pointer again, off the menu.
-                Xdotool("mousemove 0 0 click 3");
-                foreach (var key in new[] { "Down", "Down", "Return" })
+                // Until the program has started and taken them: a button event makes SDL read the
+                // pointer again, off the menu; then the highlight goes down to Exit Game.
+                for (var i = 0; i < 10 && !program.WaitForExit(2000); i++)
                 {
-                    Xdotool($"keydown {key} sleep 0.15 keyup {key} sleep 0.15");
+                    Xdotool("mousemove 0 0 click 3");
+                    foreach (var key in new[] { "Down", "Down", "Down", "Return" })
+                        Xdotool($"keydown {key} sleep 0.15 keyup {key} sleep 0.15");
                 }
-                Assert.True(program.WaitForExit(20000));
+                Assert.True(program.HasExited);
                 Assert.Equal(0, program.ExitCode);
             }
             finally

@@ -1,5 +1,9 @@
 using System.Linq;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using thaums.Content;
+using thaums.Render;
 using thaums.Entities;
 using Xunit;
 
@@ -16,32 +20,93 @@ namespace thaums.Tests
         }
 
         [Fact]
-        public void AnExplosionCarvesThePlatformsCollisionBitsAndMaskAfterTheNextDraw()
+        public void AnExplosionCarvesThePlatformsCollisionBitsAndImageWithAFringeAndTheDamagedMovingPlatformPulses()
         {
             fixture.Do(game =>
             {
-                game.Begin(GameMode.BeginStartScreen);
-                var ground = game.AllEntities.OfType<Platform>().Single(p => p.Track == null);
-                var column = (int)(1700 - ground.Location.X);
-                Assert.Equal(255, ground.CollisionBits[100 * ground.Size.X + column]);
+                game.StartScreen();
+                var platform = game.AllEntities.OfType<Platform>().Single(p => p.Texture == Textures.ForegroundPlatform1);
+                var row = 20 * platform.Size.X;
+                Assert.Equal(255, platform.CollisionBits[row + 25]);
+                Assert.Equal(ShaderEffect.None.PackedValue, platform.GetDisplayList().Single().ShaderEffect.PackedValue);
 
+                // Its right edge 50 units into the platform, clear of the wizard standing on it.
                 var wizard = game.State.RunTeams[0].Children[0];
-                game.State.AddEntity(new Explosion(wizard) { Location = new Vector2(1700 - 64, ground.Location.Y + 36) });
+                game.State.AddEntity(new Explosion(wizard) { Location = platform.Location + new Vector2(50 - 128, -44) });
                 game.Step(2);
 
-                var mask = new Color[ground.Size.X * ground.Size.Y];
-                ground.Mask.GetData(mask);
+                var mask = new Color[platform.Size.X * platform.Size.Y];
+                platform.Mask.GetData(mask);
                 var image = new Color[mask.Length];
-                game.Field<System.Collections.Generic.List<Microsoft.Xna.Framework.Graphics.RenderTarget2D>>("maskBuffers")[ground.Index].GetData(image);
-                var inside = 100 * ground.Size.X + column;
-                var outside = 100 * ground.Size.X + column - 200;
-                Assert.Equal(0, ground.CollisionBits[inside]);
-                Assert.Equal(0, mask[inside].A);
-                Assert.Equal(0, image[inside].A);
-                Assert.Equal(255, ground.CollisionBits[outside]);
-                Assert.Equal(255, image[outside].A);
+                game.Field<List<RenderTarget2D>>("maskBuffers")[platform.Index].GetData(image);
+                Assert.Equal(0, platform.CollisionBits[row + 25]);
+                Assert.Equal(0, mask[row + 25].A);
+                Assert.Equal(0, image[row + 25].A);
+                Assert.Equal(255, platform.CollisionBits[row + 150]);
+                Assert.Equal(255, image[row + 150].A);
                 // The cut's edge glows in the fringe colour.
-                Assert.Equal(new Color(255, 204, 76), image[100 * ground.Size.X + column - 66]);
+                Assert.Contains(new Color(255, 204, 76), image.Skip(row + 45).Take(12));
+                Assert.Equal(ShaderEffect.Pulse().PackedValue, platform.GetDisplayList().Single().ShaderEffect.PackedValue);
+                Assert.Contains(wizard, game.State.RunCharacters);
+            });
+        }
+
+        [Fact]
+        public void FireballExplodesOnAWizardAndItsExplosionKillsButSparesTheCaster()
+        {
+            fixture.Do(game =>
+            {
+                game.StartScreen();
+                var caster = game.State.RunTeams[0].Children[0];
+                var target = game.State.RunTeams[1].Children[0];
+                game.State.AddEntity(new Fireball(caster) { Location = target.Location + new Vector2(10, 10) });
+                game.State.AddEntity(new Fireball(caster) { Location = caster.Location + new Vector2(10, 10) });
+                game.Step(3);
+
+                Assert.DoesNotContain(target, game.State.RunCharacters);
+                Assert.DoesNotContain(target, game.State.RunTeams[1].Children);
+                Assert.Contains(caster, game.State.RunCharacters);
+                var explosion = Assert.Single(game.AllEntities.OfType<Explosion>());
+                Assert.Same(caster, explosion.CastBy);
+                Assert.Single(game.AllEntities.OfType<Fireball>());
+            });
+        }
+
+        [Fact]
+        public void FireballExplodesOnTerrain()
+        {
+            fixture.Do(game =>
+            {
+                game.StartScreen();
+                var caster = game.State.RunTeams[0].Children[0];
+                game.State.AddEntity(new Fireball(caster) { Location = new Vector2(1700, 640), Velocity = new Vector2(0, 300) });
+                game.Step(5);
+
+                Assert.Empty(game.AllEntities.OfType<Fireball>());
+                var explosion = Assert.Single(game.AllEntities.OfType<Explosion>());
+                Assert.InRange(explosion.Location.Y, 640 - 60, 660 - 50);
+            });
+        }
+
+        [Fact]
+        public void LightningBoltKillsTheWizardsItTouchesButNotItsCasterAndFliesOn()
+        {
+            fixture.Do(game =>
+            {
+                game.StartScreen();
+                var caster = game.State.RunTeams[0].Children[0];
+                var target = game.State.RunTeams[1].Children[0];
+                var bolt = new LightningBolt(caster) { Location = target.Location + new Vector2(10, 10), Velocity = new Vector2(0, -100) };
+                game.State.AddEntity(bolt);
+                game.State.AddEntity(new LightningBolt(caster) { Velocity = new Vector2(0, -100) });
+                game.Step(2);
+
+                Assert.DoesNotContain(target, game.State.RunCharacters);
+                Assert.Contains(caster, game.State.RunCharacters);
+                Assert.Contains(bolt, game.AllEntities);
+                Assert.Empty(game.AllEntities.OfType<Explosion>());
+                // The bolt draws as a trail of ten copies back along its flight.
+                Assert.Equal(new Vector2(0, 90), bolt.GetDisplayList().Last().Offset);
             });
         }
     }
