@@ -116,8 +116,8 @@ namespace thaums.Tests
                 Assert.NotSame(wizard, game.Active);
 
                 // Either spell may be cast.
-                game.StepUntil(() => game.AllEntities.OfType<LightningBolt>().Any(), 6000);
-                game.StepUntil(() => game.AllEntities.OfType<Fireball>().Any(), 6000);
+                game.StepUntil(() => game.AllEntities.OfType<LightningBolt>().Any(), 3000);
+                game.StepUntil(() => game.AllEntities.OfType<Fireball>().Any(), 3000);
             });
         }
 

@@ -111,6 +111,15 @@ namespace thaums.Tests
                 Assert.Equal("127.0.0.5.x7", game.State.JoinHost);
                 Assert.Contains("127.0.0.5.x7", game.UIText);
 
+                // A held key types once, then repeats after 25 frames, every 4 frames.
+                game.Hold(Keys.D1);
+                game.Step(30);
+                game.Release(Keys.D1);
+                game.Step();
+                Assert.Equal("127.0.0.5.x7111", game.State.JoinHost);
+                for (var i = 0; i < 3; i++)
+                    game.Press(Keys.Delete);
+
                 // Join itself does nothing; on Cancel the box takes no keys, and choosing it goes back.
                 game.Press(Keys.Enter);
                 Assert.Equal(Menus.JoinMenu, game.State.MenuStack.Peek());

@@ -89,6 +89,24 @@ namespace thaums.Tests
         }
 
         [Fact]
+        public void FastSpellCarvesItsWholePathThroughTheTerrain()
+        {
+            fixture.Do(game =>
+            {
+                game.StartScreen();
+                var ground = game.AllEntities.OfType<Platform>().Single(p => p.Track == null);
+                var caster = game.State.RunTeams[0].Children[0];
+                // 20 units a frame, through the ground's inside.
+                game.State.AddEntity(new LightningBolt(caster) { Location = ground.Location + new Vector2(200, 200), Velocity = new Vector2(1200, 0) });
+                game.Step(8);
+
+                var row = 204 * ground.Size.X;
+                Assert.All(Enumerable.Range(210, 100), x => Assert.Equal(0, ground.CollisionBits[row + x]));
+                Assert.Equal(255, ground.CollisionBits[row + 190]);
+            });
+        }
+
+        [Fact]
         public void LightningBoltKillsTheWizardsItTouchesButNotItsCasterAndFliesOn()
         {
             fixture.Do(game =>
