@@ -143,8 +143,14 @@ namespace thaums.Tests
             StartScreen();
             Press(Keys.Enter);
             StepUntil(() => Active.Team.Controller.HasValue && !State.BetweenTurns);
-            // Steps run faster than real time: let the AI's spell sounds end, as they would have.
-            while (thaums.Content.Sounds.Fireball.State != SoundState.Stopped || thaums.Content.Sounds.LightningBolt.State != SoundState.Stopped)
+            WaitForSounds();
+        }
+
+        /// <summary>Steps run faster than real time: lets the sounds end, as they would have.</summary>
+        public void WaitForSounds()
+        {
+            var sounds = new[] { thaums.Content.Sounds.Fireball, thaums.Content.Sounds.LightningBolt, thaums.Content.Sounds.Boom, thaums.Content.Sounds.OhNo };
+            while (sounds.Any(s => s.State != SoundState.Stopped))
                 Thread.Sleep(50);
         }
 

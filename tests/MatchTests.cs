@@ -178,16 +178,35 @@ namespace thaums.Tests
         }
 
         [Fact]
-        public void SpellSoundsPlayDuringAMatchOnly()
+        public void SoundsPlayDuringAMatchOnly()
         {
             fixture.Do(game =>
             {
-                game.StartScreen();
-                game.StepUntil(() => Spells(game).Any());
-                Assert.Equal(SoundState.Stopped, Sounds.Fireball.State);
-                Assert.Equal(SoundState.Stopped, Sounds.LightningBolt.State);
+                // A fall and a kill: OhNo and Boom.
+                void FallAndKill()
+                {
+                    var caster = game.State.RunTeams[0].Children[0];
+                    var targets = game.State.RunTeams[1].Children;
+                    targets[0].Location = new Vector2(targets[0].Location.X, game.State.WorldBounds.Height + 1);
+                    game.State.AddEntity(new LightningBolt(caster) { Location = targets[1].Location + new Vector2(10, 10) });
+                    game.Step(3);
+                    Assert.Single(targets);
+                }
 
-                game.HostGame();
+                game.StartScreen();
+                game.WaitForSounds();
+                FallAndKill();
+                game.StepUntil(() => Spells(game).Any(s => s.CastBy != game.State.RunTeams[0].Children[0]));
+                Assert.All(new[] { Sounds.Fireball, Sounds.LightningBolt, Sounds.Boom, Sounds.OhNo }, s => Assert.Equal(SoundState.Stopped, s.State));
+
+                game.StartScreen();
+                game.Press(Keys.Enter);
+                FallAndKill();
+                Assert.Equal(SoundState.Playing, Sounds.OhNo.State);
+                Assert.Equal(SoundState.Playing, Sounds.Boom.State);
+
+                game.StepUntil(() => game.Active.Team.Controller.HasValue && !game.State.BetweenTurns);
+                game.WaitForSounds();
                 game.Press(Keys.B);
                 Assert.IsType<LightningBolt>(Spells(game).Single());
                 Assert.Equal(SoundState.Playing, Sounds.LightningBolt.State);
