@@ -140,9 +140,19 @@ namespace thaums.Tests
         /// <summary>Host Game from the start menu, then on to the first turn of team one.</summary>
         public void HostGame()
         {
-            StartScreen();
-            Press(Keys.Enter);
-            StepUntil(() => Active.Team.Controller.HasValue && !State.BetweenTurns);
+            // The AI's spells may end the match first; then the game goes back to the start screen.
+            for (var tries = 0; ; tries++)
+            {
+                StartScreen();
+                Press(Keys.Enter);
+                Assert.Equal(GameMode.RunGame, State.Mode);
+                for (var i = 0; i < 2000 && State.Mode == GameMode.RunGame && !(Active.Team.Controller.HasValue && !State.BetweenTurns); i++)
+                    Step();
+                if (State.Mode == GameMode.RunGame)
+                    break;
+                Assert.True(tries < 3);
+            }
+            Assert.True(Active.Team.Controller.HasValue && !State.BetweenTurns);
             WaitForSounds();
         }
 

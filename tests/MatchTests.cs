@@ -94,18 +94,27 @@ namespace thaums.Tests
         {
             fixture.Do(game =>
             {
-                // A whole AI turn: from the end of one cast to the next cast.
+                // A whole AI turn: from the end of one cast to the next cast. A wizard that
+                // wanders off its platform and falls loses its turn: then watch another.
                 game.StartScreen();
-                game.StepUntil(() => Spells(game).Any());
-                game.StepUntil(() => !game.State.BetweenTurns && !Spells(game).Any());
-                game.Step();
-                var wizard = game.Active;
-                var directions = new HashSet<Vector2>();
-                var frames = 0;
-                for (; frames < 200 && !Spells(game).Any(); frames++)
+                IActive wizard;
+                HashSet<Vector2> directions;
+                int frames;
+                for (var tries = 0; ; tries++)
                 {
+                    game.StepUntil(() => Spells(game).Any());
+                    game.StepUntil(() => !game.State.BetweenTurns && !Spells(game).Any());
                     game.Step();
-                    directions.Add(wizard.Velocity);
+                    wizard = game.Active;
+                    directions = new HashSet<Vector2>();
+                    for (frames = 0; frames < 200 && !Spells(game).Any(); frames++)
+                    {
+                        game.Step();
+                        directions.Add(wizard.Velocity);
+                    }
+                    if (Spells(game).Any(s => s.CastBy == wizard))
+                        break;
+                    Assert.True(tries < 5);
                 }
 
                 Assert.InRange(frames, 29, 181);
@@ -149,7 +158,8 @@ namespace thaums.Tests
                         wizard.Location = new Vector2(wizard.Location.X, game.State.WorldBounds.Height + 1);
                 }
 
-                game.HostGame();
+                game.StartScreen();
+                game.Press(Keys.Enter);
                 var winner = game.State.RunTeams[0];
                 Wipe(game.State.RunTeams[1]);
                 game.Step(2);
@@ -160,7 +170,8 @@ namespace thaums.Tests
                 game.Step(10);
                 Assert.Equal(GameMode.RunStartScreen, game.State.Mode);
 
-                game.HostGame();
+                game.StartScreen();
+                game.Press(Keys.Enter);
                 Wipe(game.State.RunTeams[0]);
                 Wipe(game.State.RunTeams[1]);
                 game.Step(2);
@@ -205,7 +216,7 @@ namespace thaums.Tests
                 Assert.Equal(SoundState.Playing, Sounds.OhNo.State);
                 Assert.Equal(SoundState.Playing, Sounds.Boom.State);
 
-                game.StepUntil(() => game.Active.Team.Controller.HasValue && !game.State.BetweenTurns);
+                game.StepUntil(() => !Spells(game).Any() && game.Active.Team.Controller.HasValue && !game.State.BetweenTurns);
                 game.WaitForSounds();
                 game.Press(Keys.B);
                 Assert.IsType<LightningBolt>(Spells(game).Single());
