@@ -46,7 +46,7 @@ namespace thaums.Tests
                 Assert.Equal(255, image[row + 150].A);
                 // The cut's edge glows in the fringe colour.
                 Assert.Contains(new Color(255, 204, 76), image.Skip(row + 45).Take(12));
-                Assert.Equal(ShaderEffect.Pulse().PackedValue, platform.GetDisplayList().Single().ShaderEffect.PackedValue);
+                Assert.Equal(new Color(255, 255, 255, (int)EffectType.Pulse), (Color)platform.GetDisplayList().Single().ShaderEffect);
                 Assert.Contains(wizard, game.State.RunCharacters);
             });
         }

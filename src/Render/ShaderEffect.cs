@@ -54,7 +54,7 @@ namespace thaums.Render {
 		/// Render as normal, but overlay a white ripple animation.
 		/// </summary>
 		public static ShaderEffect Pulse() {
-			Color combine = new Color(1f, 1f, 1f, (byte) EffectType.Pulse);
+			Color combine = new Color(255, 255, 255, (int) EffectType.Pulse);
 			return new ShaderEffect(combine.PackedValue);
 		}
 
