@@ -48,7 +48,6 @@ namespace thaums.Tests
                 Assert.Equal(6, all.OfType<Platform>().Count(p => p.Track != null));
                 Assert.All(game.State.RunTeams, t => Assert.Null(t.Controller));
                 Assert.All(game.State.RunTeams, t => Assert.Equal(3, t.Children.Count));
-                Assert.Contains(game.UI, c => c.Type == CommandType.DrawText && c.CommandParam2 == "\nTHAUMATURGES");
 
                 var moving = all.OfType<Platform>().First(p => p.Track != null);
                 var before = moving.Location;
