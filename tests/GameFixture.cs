@@ -95,6 +95,9 @@ namespace thaums.Tests
 
         public IActive Active => State.RunCharacters.Single(c => c.IsActive);
 
+        /// <summary>A wizard of team one has the turn, and the pause between turns is over.</summary>
+        public bool PlayersTurn => Active.Team.Controller.HasValue && !State.BetweenTurns;
+
         public void StepUntil(Func<bool> done, int frames = 2000)
         {
             for (var i = 0; i < frames && !done(); i++)
@@ -146,13 +149,13 @@ namespace thaums.Tests
                 StartScreen();
                 Press(Keys.Enter);
                 Assert.Equal(GameMode.RunGame, State.Mode);
-                for (var i = 0; i < 2000 && State.Mode == GameMode.RunGame && !(Active.Team.Controller.HasValue && !State.BetweenTurns); i++)
+                for (var i = 0; i < 2000 && State.Mode == GameMode.RunGame && !PlayersTurn; i++)
                     Step();
                 if (State.Mode == GameMode.RunGame)
                     break;
                 Assert.True(tries < 3);
             }
-            Assert.True(Active.Team.Controller.HasValue && !State.BetweenTurns);
+            Assert.True(PlayersTurn);
             WaitForSounds();
         }
 

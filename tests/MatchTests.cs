@@ -216,7 +216,7 @@ namespace thaums.Tests
                 Assert.Equal(SoundState.Playing, Sounds.OhNo.State);
                 Assert.Equal(SoundState.Playing, Sounds.Boom.State);
 
-                game.StepUntil(() => !Spells(game).Any() && game.Active.Team.Controller.HasValue && !game.State.BetweenTurns);
+                game.StepUntil(() => !Spells(game).Any() && game.PlayersTurn);
                 game.WaitForSounds();
                 game.Press(Keys.B);
                 Assert.IsType<LightningBolt>(Spells(game).Single());
