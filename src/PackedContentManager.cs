@@ -57,6 +57,7 @@ namespace thaums
         {
             base.Unload();
             archive?.Dispose();
+            archive = null;
         }
     }
 }

@@ -54,6 +54,9 @@ namespace thaums.Tests
                     Assert.Equal(128, content.Load<Texture2D>("textures/circle").Width);
                     Assert.NotNull(content.Load<SoundEffect>("sounds/boom"));
                     content.Unload();
+                    // Loading again after Unload opens the archive anew.
+                    Assert.Equal(128, content.Load<Texture2D>("textures/circle").Width);
+                    content.Unload();
                 }
                 finally
                 {
