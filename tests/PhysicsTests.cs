@@ -2,6 +2,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using thaums.Content;
 using thaums.Entities;
+using thaums.Physics;
 using Xunit;
 
 namespace thaums.Tests
@@ -42,6 +43,20 @@ namespace thaums.Tests
                 Assert.NotEqual(Vector2.Zero, platform.Velocity);
                 Assert.Equal(offset.Y, (wizard.Location - platform.Location).Y, 1f);
                 Assert.Same(platform, wizard.AttachedTo);
+
+                // Listed the other way round, the wizard's row records the hit on the platform too.
+                var collisions = new CollisionSystem(game.State);
+                collisions.NotifyAdded(wizard);
+                collisions.NotifyAdded(platform);
+                collisions.Update(default);
+                Assert.Equal(new IEntity[] { wizard }, platform.Collisions.Select(c => c.Target));
+
+                // A platform that stands exactly on its next track point goes on along its track.
+                var point = platform.TrackPoint;
+                platform.Location = platform.Track[(point + 1) % platform.Track.Count];
+                game.Step(2);
+                Assert.NotEqual(point, platform.TrackPoint);
+                Assert.False(float.IsNaN(platform.Location.Y));
             });
         }
 

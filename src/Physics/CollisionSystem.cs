@@ -1,3 +1,4 @@
+using System.Linq;
 using Microsoft.Xna.Framework;
 
 namespace thaums.Physics
@@ -27,6 +28,7 @@ namespace thaums.Physics
                 // readable.
                 Entities[i].CollidedLastFrame = Entities[i].CollidedThisFrame;
                 Entities[i].CollidedThisFrame = false;
+                Entities[i].Collisions.Clear();
             }
 
             int numBBTests = 0;
@@ -36,13 +38,10 @@ namespace thaums.Physics
             // least one other collidable early if it uses pixel perfect collision.
             for (int i = 0; i < Entities.Count; i++)
             {
-                // Collisions of i are cleared only when i's own row starts, after earlier rows
-                // added to it.
-                Entities[i].Collisions.Clear();
                 for (int c = 0; c < Entities.Count; c++)
                 {
-                    // Skip self
-                    if (i == c)
+                    // Skip self, and a pair already recorded from the other side.
+                    if (i == c || Entities[i].Collisions.Any(x => x.Target == Entities[c]))
                         continue;
 
                     // Only allow collisions between A=>T and A<=>C pairs.

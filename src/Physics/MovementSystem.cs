@@ -24,15 +24,13 @@ namespace thaums.Physics
 					// Tracks loop: after the last point the mob heads back to the first.
 					var nextIdx = (mob.TrackPoint + 1) % mob.Track.Count;
 					var point2 = mob.Track[nextIdx];
-					// Advances once the mob has passed the segment length. Velocity is left
+					// Advances once the mob has reached the segment length. Velocity is left
 					// unchanged on that frame.
-					if ((mob.Location - point1).Length() > (point2 - point1).Length()) {
+					if ((mob.Location - point1).Length() >= (point2 - point1).Length()) {
 						mob.TrackPoint = nextIdx;
 					}
 					else {
 						var diff = point2 - mob.Location;
-						// If the mob sits exactly on point2, the difference is zero and
-						// normalizing it gives no usable direction.
 						diff.Normalize();
 						mob.Velocity = diff * mob.TrackSpeed;
 					}
@@ -47,7 +45,7 @@ namespace thaums.Physics
 					// the same frame they detach.
 					mob.Velocity = new Vector2(mob.Velocity.X, Math.Min(0, mob.Velocity.Y));
 				}
-				else if (mob.Velocity == Vector2.Zero && mob.Orientation == 0) {
+				else if (mob.Velocity == Vector2.Zero && mob.Rotation == 0) {
 					State.Stats.MobilesStationary++;
 				}
 				else {
