@@ -164,7 +164,7 @@ namespace thaums.Action
                     EndTurn();
                 }
             }
-            if (Sounds.LightningBolt.State == SoundState.Stopped)
+            if (!endedTurn && Sounds.LightningBolt.State == SoundState.Stopped)
             {
                 if (input.PadPressed(active.Team.Controller.Value, Buttons.B)
                     || input.KeyPressed(Keys.B))

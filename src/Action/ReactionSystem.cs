@@ -62,11 +62,10 @@ namespace thaums.Action
                         }
                     }
 
-                    if (reactive.ExplodesViolently)
+                    // The projectile is removed, and explodes, on its first collision that is not
+                    // with its caster, whether terrain or character.
+                    if (reactive.ExplodesViolently && State.RemoveEntity(reactive))
                     {
-                        // The projectile is removed on its first collision that is not with its
-                        // caster, whether terrain or character.
-                        State.RemoveEntity(reactive);
                         State.AddEntity(new Entities.Explosion(reactive.CastBy)
                         {
                             TTL = 0.4,

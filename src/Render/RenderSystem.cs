@@ -55,10 +55,9 @@ namespace thaums.Render
 
         public override void Update(Elapse delta)
         {
-            if (State.DebugOverlay)
+            // A tick with no elapsed time adds no sample, which would be infinite.
+            if (State.DebugOverlay && delta.RealtimeElapsed > 0)
             {
-                // Zero elapsed time would store infinity and corrupt the average until it leaves
-                // the window.
                 updates[update++] = 1 / delta.RealtimeElapsed;
                 if (update == WINDOW_SIZE)
                     update = 0;
