@@ -71,7 +71,7 @@ namespace thaums.Render
 
         public override void Draw(GameTime gameTime)
         {
-            if (State.DebugOverlay)
+            if (State.DebugOverlay && gameTime.ElapsedGameTime > TimeSpan.Zero)
             {
                 frames[frame++] = 1 / gameTime.ElapsedGameTime.TotalSeconds;
                 if (frame == WINDOW_SIZE)
