@@ -88,13 +88,13 @@ namespace thaums.Entities
 		/// raw texture bits.
 		/// </summary>
 		static byte[] GetFlippedBits(Texture2D texture, Point scale, byte[] bits) {
-			var side = new byte[texture.Width * scale.X * (texture.Height * scale.Y)];
+			var flipped = new byte[texture.Width * scale.X * (texture.Height * scale.Y)];
 			for (int x = 0; x < texture.Width * scale.X; x++) {
 				for (int y = 0; y < texture.Height * scale.Y; y++) {
-					side[y * (texture.Width * scale.X) + x] = bits[y * (texture.Width * scale.X) + (texture.Width * scale.X - 1 - x)];
+					flipped[y * (texture.Width * scale.X) + x] = bits[y * (texture.Width * scale.X) + (texture.Width * scale.X - 1 - x)];
 				}
 			}
-			return side;
+			return flipped;
 		}
 
 		public Rectangle GetCollisionBounds() {

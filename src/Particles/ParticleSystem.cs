@@ -102,13 +102,13 @@ namespace thaums.Particles
                 var count = RNG.NextInt(4);
                 for (var i = 0; i < count; i++)
                 {
-                    var temp = RNG.NextFloat()*20 + 20;
+                    var ttl = RNG.NextFloat()*20 + 20;
                     emitter.Particles.Add(new Particle()
                     {
                         Texture = emitter.Textures[RNG.NextInt(emitter.Textures.Length)],
                         Location = new Vector2(RNG.NextInt(State.WorldBounds.Width), RNG.NextInt(State.WorldBounds.Height)),
                         Scale = new Vector2(RNG.NextFloat() * 2),
-                        TTL = temp,
+                        TTL = ttl,
                         Velocity = RNG.NextInt(6) == 0 ? new Vector2(10 - RNG.NextInt(22), 10 - RNG.NextInt(22)) : Vector2.Zero,
                     });
                 }

@@ -97,14 +97,14 @@ namespace thaums.Physics
 				if (mob.CollidesWithTerrain) {
 
 					foreach (var collision in mob.Collisions.Where(t => mob.AttachedTo != t.Target && t.Target.IsTerrain)) {
-						var test = collision.Target;
-						var target = test.Location - test.PreviousLocation;
+						var target = collision.Target;
+						var targetTravel = target.Location - target.PreviousLocation;
 						var intersection = collision.Intersection;
 
 						// A full-width overlap means the mob is inside or above the target, not
 						// beside it, so it is not treated as a side hit.
-						bool horizontal = intersection.Width != bounds.Width && intersection.Width != test.Size.X;
-						bool vertical = intersection.Height != bounds.Height && intersection.Height != test.Size.Y;
+						bool horizontal = intersection.Width != bounds.Width && intersection.Width != target.Size.X;
+						bool vertical = intersection.Height != bounds.Height && intersection.Height != target.Size.Y;
 
 						// Corners are counted as bumping into walls.
 						if (horizontal) {
@@ -117,7 +117,7 @@ namespace thaums.Physics
 								offset = (bounds.Center.X < intersection.Center.X ? -1 : 1);
 							}
 							// Stop movement in this direction (velocity/travel will be reset when we set mob.Location next frame)
-							mob.Location = new Vector2(mob.Location.X + offset + target.X, mob.Location.Y);
+							mob.Location = new Vector2(mob.Location.X + offset + targetTravel.X, mob.Location.Y);
 							bounds.Location = mob.Location.ToPoint();
 							mob.Velocity = new Vector2(0, mob.Velocity.Y);
 						}
@@ -126,7 +126,7 @@ namespace thaums.Physics
 							// Landing only counts from above. A corner hit while moving sideways
 							// pushes back instead.
 							if ((!horizontal || travel.X == 0) && bounds.Center.Y < intersection.Center.Y) {
-								mob.AttachedTo = test;
+								mob.AttachedTo = target;
 								// Platforms move fast enough to attach to, but if we "land" on a platform
 								// we don't want to keep its speed.
 							}
@@ -136,7 +136,7 @@ namespace thaums.Physics
 									offset = (bounds.Center.Y < intersection.Center.Y ? -1 : 1);
 								}
 								// Get directly to the surface (velocity/travel will be reset when we set mob.Location next frame)
-								mob.Location = new Vector2(mob.Location.X, mob.Location.Y + offset + target.Y);
+								mob.Location = new Vector2(mob.Location.X, mob.Location.Y + offset + targetTravel.Y);
 								bounds.Location = mob.Location.ToPoint();
 							}
 							mob.Velocity = new Vector2(mob.Velocity.X, 0);

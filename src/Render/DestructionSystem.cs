@@ -48,18 +48,18 @@ namespace thaums.Render {
 			// First draw of a platform builds all its textures; later draws only rebuild when
 			// damage marked the mask dirty.
 			if (entity.Mask == null) {
-				Texture2D checklist = Content.Textures.Data[entity.Texture];
+				Texture2D texture = Content.Textures.Data[entity.Texture];
 				// The generated mask is needed only to cut the first unfringed image, so it is
 				// disposed straight after.
-				using (RenderTarget2D mask = new RenderTarget2D(graphics, checklist.Width, checklist.Height)) {
-					CreateUnscaledMask(mask, checklist);
-					entity.Unfringed = new RenderTarget2D(batch.GraphicsDevice, checklist.Bounds.Width, checklist.Bounds.Height);
-					UpdateUnfringed(checklist, entity.Unfringed, mask);
+				using (RenderTarget2D mask = new RenderTarget2D(graphics, texture.Width, texture.Height)) {
+					CreateUnscaledMask(mask, texture);
+					entity.Unfringed = new RenderTarget2D(batch.GraphicsDevice, texture.Bounds.Width, texture.Bounds.Height);
+					UpdateUnfringed(texture, entity.Unfringed, mask);
 				}
 				// The index is taken before adding, so it always points at this entity's own slot
 				// in the shared buffer list.
 				entity.Index = maskBuffers.Count;
-				maskBuffers.Add(new RenderTarget2D(batch.GraphicsDevice, checklist.Width, checklist.Height));
+				maskBuffers.Add(new RenderTarget2D(batch.GraphicsDevice, texture.Width, texture.Height));
 				CreateFringed(entity.Unfringed, maskBuffers[entity.Index]);
 				entity.Unfringed.GetData(entity.CollisionPixels);
 				// Collision bits keep only alpha, so any pixel with nonzero alpha in the cut-out
@@ -67,7 +67,7 @@ namespace thaums.Render {
 				for (int i = 0; i < entity.CollisionPixels.Length; i ++) {
 					entity.CollisionBits[i] = entity.CollisionPixels[i].A;
 				}
-				entity.Mask = new Texture2D(graphics, checklist.Width, checklist.Height, false, SurfaceFormat.Color);
+				entity.Mask = new Texture2D(graphics, texture.Width, texture.Height, false, SurfaceFormat.Color);
 				entity.Mask.SetData(entity.CollisionPixels);
 				// Drawing back to the back buffer needs the render target reset, or later draws
 				// land in the last offscreen target.

@@ -61,15 +61,15 @@ namespace thaums.Render
 		private static void DamageMask(byte[] sourceMask, ICollidable target, Rectangle sourceBounds, Rectangle targetBounds, float sourceOrientation) {
 			var sMaskBounds = new Rectangle(Point.Zero, sourceBounds.Size);
 			var tMaskBounds = new Rectangle(Point.Zero, targetBounds.Size);
-			var tBounds = Rectangle.Intersect(sourceBounds, targetBounds);
+			var intersection = Rectangle.Intersect(sourceBounds, targetBounds);
 
 			// Maps world points into the unrotated source mask, rotating about the source centre.
 			var rotator = Matrix.CreateTranslation(-sourceBounds.Left - sourceBounds.Width / 2, -sourceBounds.Top - sourceBounds.Height / 2, 0)
 			              * Matrix.CreateRotationZ(-sourceOrientation)
 			              * Matrix.CreateTranslation(sourceBounds.Width / 2, sourceBounds.Height / 2, 0);
 
-			for (int x = tBounds.Left; x < tBounds.Right; x++) {
-				for (int y = tBounds.Top; y < tBounds.Bottom; y++) {
+			for (int x = intersection.Left; x < intersection.Right; x++) {
+				for (int y = intersection.Top; y < intersection.Bottom; y++) {
 					var v = new Vector2(x, y);
 					var s = Vector2.Transform(v, rotator).ToPoint();
 					var t = v.ToPoint() - targetBounds.Location;
