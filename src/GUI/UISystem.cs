@@ -20,7 +20,7 @@ namespace thaums.GUI
         private const int MAX_MENU_SIZE = 100;
         /// <summary>
         /// Tracks the focused widget as (owner, index); menus use the Menus value as owner, and the
-        /// text box is only active when this equals ID(1, 0).
+        /// text box is only active when this equals ID(JoinMenu, 0).
         /// </summary>
         private ID activeElement;
 
@@ -108,7 +108,7 @@ namespace thaums.GUI
         /// </summary>
         private void Textbox(int font, ref string text)
         {
-            var isActive = activeElement == new ID(1, 0);
+            var isActive = activeElement == new ID((int)Menus.JoinMenu, 0);
 
             if (isActive)
             {
@@ -440,7 +440,7 @@ namespace thaums.GUI
             if (State.MenuStack.Any())
             {
                 var bounds = State.ClientBounds;
-                Box(bounds, fill: Color.Black * 0.5f);
+                Box(bounds, fill: OverlayColor);
 
                 var activeMenu = State.MenuStack.Peek();
                 switch (activeMenu)
