@@ -152,7 +152,7 @@ namespace thaums.Action
 
             // Update entity's velocity, if it is not zero.
             if (velocity != Vector2.Zero)
-                active.Velocity = new Vector2(velocity.X, velocity.Y);
+                active.Velocity = velocity;
 
             // Intercept inputs to do something.
             if (Sounds.Fireball.State == SoundState.Stopped)
