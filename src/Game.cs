@@ -99,7 +99,7 @@ namespace thaums
             // the window, e.g. a 1920-wide world on a 1280-wide window scales x by 1280/1920 =
             // 0.667. Aspect ratio is not preserved.
             state.WorldBounds = Textures.Data[Textures.Background].Bounds;
-            state.WorldTransform = Matrix.CreateScale((float)state.ClientBounds.Width / (float)state.WorldBounds.Width, (float)state.ClientBounds.Height / (float)state.WorldBounds.Height, 1);
+            state.WorldTransform = Matrix.CreateScale((float)state.ClientBounds.Width / state.WorldBounds.Width, (float)state.ClientBounds.Height / state.WorldBounds.Height, 1);
 
             state.Mode = GameMode.BeginStartScreen;
         }
