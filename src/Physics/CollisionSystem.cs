@@ -1,4 +1,3 @@
-using System.Linq;
 using Microsoft.Xna.Framework;
 
 namespace thaums.Physics
